@@ -52,6 +52,14 @@ namespace Obrevik
         Exception _asyncException;
         
         /// <summary>
+        /// Entry point of SolbeRia.exe.
+        /// </summary>
+        static void Main()
+        {
+            Utility.ConfigureLog4Net();
+            ServiceBase.Run(new SolbeRia());
+        }
+        /// <summary>
         /// Service.
         /// </summary>
         public SolbeRia()
@@ -579,7 +587,7 @@ namespace Obrevik
                     while ((line = sr.ReadLine()) != null)
                     {
                         // decrypt string
-                        var tmp_line = Utility.DecryptText(line, "");
+                        var tmp_line = Utility.DecryptText(line, "<BACKUP_ENCRYPTION_KEY>");
                         hostBackupArray.Add(tmp_line);
                         // build
                         hostBackupFile += "\n" + tmp_line;

@@ -9,6 +9,14 @@ namespace Obrevik
     /// </summary>
     public class USB_Camera
     {
+        /// <summary>
+        /// As getCameraStatus returns it.
+        /// </summary>
+        public enum cameraStatus
+        {
+            Disable = 0,
+            Enable = 1,
+        }
 
         /// <summary>
         /// Returns the Name of every camera found. On a WMI error it returns the names collected so

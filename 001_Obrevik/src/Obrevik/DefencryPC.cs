@@ -28,6 +28,10 @@ namespace Obrevik
 	public delegate void SectorInfoEventHandler(SectorInfoEventArgs e);
 	public delegate void WipeDoneEventHandler(WipeDoneEventArgs e);
 	public delegate void WipeErrorEventHandler(WipeErrorEventArgs e);
+	public class PassInfoEventArgs : EventArgs { }
+	public class SectorInfoEventArgs : EventArgs { }
+	public class WipeDoneEventArgs : EventArgs { }
+	public class WipeErrorEventArgs : EventArgs { }
 
 	#region MiniSW
 	/// <summary>
