@@ -257,22 +257,22 @@ namespace Obrevik
         #endregion
 
         #region Windows Form Designer generated code
-        private Dictionary<clearSystem, CheckBox> privacyItems;
-        private GroupBox grpPrivacy;
-        private Button btnStartCleaning;
-        private Button btnStop;
-        private GroupBox grpHIP;
-        private CheckBox chkHIPEnable;
-        private CheckBox chkAllowModification;
-        private GroupBox grpDeviceControl;
-        private CheckBox chkUSBDisk;
-        private CheckBox chkDisableCam;
-        private Panel pnlHostFile;
-        private Label lblHostFile;
-        private Button btnAccept;
-        private Button btnRestore;
-        private StatusStrip statusStrip;
-        private ToolStripStatusLabel lblStatus;
+        internal Dictionary<clearSystem, CheckBox> privacyItems;
+        internal GroupBox grpPrivacy;
+        internal Button btnStartCleaning;
+        internal Button btnStop;
+        internal GroupBox grpHIP;
+        internal CheckBox chkHIPEnable;
+        internal CheckBox chkAllowModification;
+        internal GroupBox grpDeviceControl;
+        internal CheckBox chkUSBDisk;
+        internal CheckBox chkDisableCam;
+        internal Panel pnlHostFile;
+        internal Label lblHostFile;
+        internal Button btnAccept;
+        internal Button btnRestore;
+        internal StatusStrip statusStrip;
+        internal ToolStripStatusLabel lblStatus;
 
         private void InitializeComponent()
         {
