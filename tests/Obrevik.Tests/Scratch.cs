@@ -38,7 +38,6 @@ namespace Obrevik.Tests
                 Directory.CreateDirectory(set(name, name.ToLower()));
             }
             Environment.SetEnvironmentVariable("PATH", Path.Combine(Repo, "stubs", "rundll32") + ":" + Environment.GetEnvironmentVariable("PATH"));
-            Directory.CreateDirectory(ProgramData);
             Utility.ConfigureLog4Net();
         }
 
