@@ -27,7 +27,11 @@ namespace Obrevik.Tests
         {
             long mark = File.Exists(ClientLog) ? new FileInfo(ClientLog).Length : 0;
             string bin = Path.Combine(Scratch.Repo, "bin");
-            Process client = Process.Start(Path.Combine(bin, "ObrevikSecurityAdvancedPack"), Path.Combine(bin, "ObrevikSecurityAdvancedPack.exe"));
+            ProcessStartInfo start = new ProcessStartInfo(Path.Combine(bin, "ObrevikSecurityAdvancedPack"), Path.Combine(bin, "ObrevikSecurityAdvancedPack.exe"));
+            start.UseShellExecute = false;
+            // its pipe apart from the one of this process's frmMain
+            start.EnvironmentVariables["TMPDIR"] = Environment.GetEnvironmentVariable("TEMP");
+            Process client = Process.Start(start);
             try
             {
                 Scratch.WaitUntil(() => File.Exists(ClientLog) && new FileInfo(ClientLog).Length > mark && File.ReadAllText(ClientLog).Substring((int)mark).Contains("Open form"), "the client's log");
@@ -38,14 +42,12 @@ namespace Obrevik.Tests
                 client.Kill();
             }
 
-            using (FormHost host = new FormHost())
-            {
-                Assert.Equal(Settings.OBREVIK_CLIENT, host.Ui(() => host.Form.Text));
-                Assert.Equal(FormWindowState.Normal, host.Ui(() => host.Form.WindowState));
-                Assert.Equal(13, host.Form.privacyItems.Count);
-                Assert.Equal(LocalizedText.Firefox, host.Ui(() => host.Form.privacyItems[clearSystem.Firefox].Text));
-                Assert.True(host.Ui(() => host.Form.btnStartCleaning.Visible && host.Form.btnStop.Visible && host.Form.chkDisableCam.Visible));
-            }
+            FormHost host = FormHost.Shared;
+            Assert.Equal(Settings.OBREVIK_CLIENT, host.Ui(() => host.Form.Text));
+            Assert.Equal(FormWindowState.Normal, host.Ui(() => host.Form.WindowState));
+            Assert.Equal(13, host.Form.privacyItems.Count);
+            Assert.Equal(LocalizedText.Firefox, host.Ui(() => host.Form.privacyItems[clearSystem.Firefox].Text));
+            Assert.True(host.Ui(() => host.Form.btnStartCleaning.Visible && host.Form.btnStop.Visible && host.Form.chkDisableCam.Visible));
             // without a window manager (Xvfb) a shown window reads back as Normal
             using (frmMain form = new frmMain(new[] { Settings.RUNFROMSERVICE }))
             {
@@ -70,18 +72,16 @@ namespace Obrevik.Tests
                 Scratch.MakeFile("SYSTEMROOT", "/inf/driver.inf"),
                 Scratch.MakeFile("XDG_DATA_HOME", "\\Microsoft\\Windows\\Explorer/iconcache_32.db") };
 
-            using (FormHost host = new FormHost())
-            {
-                host.Ui(() => host.Form.btnStartCleaning.PerformClick());
-                Assert.Equal(LocalizedText.Youhavetoselectinordertostartthe, host.Status);
-                Assert.All(gone, file => Assert.True(File.Exists(file)));
+            FormHost host = FormHost.Shared;
+            host.Ui(() => host.Form.btnStartCleaning.PerformClick());
+            Assert.Equal(LocalizedText.Youhavetoselectinordertostartthe, host.Status);
+            Assert.All(gone, file => Assert.True(File.Exists(file)));
 
-                host.Ui(() => Clipboard.SetText("secret"));
-                clean(host, clearSystem.TemporaryFiles, clearSystem.Clipboard, clearSystem.MemoryDumps, clearSystem.LogFile,
-                    clearSystem.WindowsErrorReporting, clearSystem.Prefetch, clearSystem.Recent, clearSystem.Thumbnail);
-                Assert.Equal(LocalizedText.Operationcompleted, host.Status);
-                Assert.False(host.Ui(() => Clipboard.ContainsText()));
-            }
+            host.Ui(() => Clipboard.SetText("secret"));
+            clean(host, clearSystem.TemporaryFiles, clearSystem.Clipboard, clearSystem.MemoryDumps, clearSystem.LogFile,
+                clearSystem.WindowsErrorReporting, clearSystem.Prefetch, clearSystem.Recent, clearSystem.Thumbnail);
+            Assert.Equal(LocalizedText.Operationcompleted, host.Status);
+            Assert.False(host.Ui(() => Clipboard.ContainsText()));
             Assert.All(gone, file => Assert.False(File.Exists(file), file));
             Assert.False(Directory.Exists(Path.Combine(Environment.GetEnvironmentVariable("TEMP"), "sub")));
             Assert.All(kept, file => Assert.True(File.Exists(file), file));
@@ -92,11 +92,9 @@ namespace Obrevik.Tests
         {
             string trash = Path.Combine(Environment.GetEnvironmentVariable("XDG_DATA_HOME"), "Trash");
             string[] files = { Scratch.MakeFile("XDG_DATA_HOME", "/Trash/files/old.txt"), Scratch.MakeFile("XDG_DATA_HOME", "/Trash/info/old.txt.trashinfo") };
-            using (FormHost host = new FormHost())
-            {
-                clean(host, clearSystem.RecycleBin);
-                Assert.Equal(LocalizedText.Operationcompleted, host.Status);
-            }
+            FormHost host = FormHost.Shared;
+            clean(host, clearSystem.RecycleBin);
+            Assert.Equal(LocalizedText.Operationcompleted, host.Status);
             Assert.All(files, file => Assert.False(File.Exists(file), file));
             Assert.True(Directory.Exists(Path.Combine(trash, "files")));
         }
@@ -111,11 +109,9 @@ namespace Obrevik.Tests
                 Scratch.MakeFile("XDG_DATA_HOME", "\\Google\\Chrome\\User Data\\Default\\History"),
                 Scratch.MakeFile("XDG_CONFIG_HOME", "\\Mozilla\\Firefox\\Profiles\\/abc.default/places.sqlite") };
             string kept = Scratch.MakeFile("XDG_CONFIG_HOME", "\\Mozilla\\Firefox\\Profiles\\/abc.default/prefs.js");
-            using (FormHost host = new FormHost())
-            {
-                clean(host, clearSystem.Edge, clearSystem.Explorer, clearSystem.Chrome, clearSystem.Firefox);
-                Assert.Equal(LocalizedText.Operationcompleted, host.Status);
-            }
+            FormHost host = FormHost.Shared;
+            clean(host, clearSystem.Edge, clearSystem.Explorer, clearSystem.Chrome, clearSystem.Firefox);
+            Assert.Equal(LocalizedText.Operationcompleted, host.Status);
             Assert.All(gone, file => Assert.False(File.Exists(file), file));
             Assert.True(File.Exists(kept));
         }
@@ -128,14 +124,12 @@ namespace Obrevik.Tests
             {
                 logs.Add(Scratch.MakeFile("SYSTEMROOT", "/big/" + i + "/" + i + "/trace.log"));
             }
-            using (FormHost host = new FormHost())
-            {
-                // the stop waits in the message queue until the walk pumps it
-                IAsyncResult run = host.Form.BeginInvoke((Action)(() => host.Form.startCleaning(new List<clearSystem> { clearSystem.LogFile, clearSystem.Prefetch })));
-                host.Form.BeginInvoke((Action)(() => host.Form.btnStop.PerformClick()));
-                host.Form.EndInvoke(run);
-                Assert.Equal(LocalizedText.Operationstopped, host.Status);
-            }
+            FormHost host = FormHost.Shared;
+            // the stop waits in the message queue until the walk pumps it
+            IAsyncResult run = host.Form.BeginInvoke((Action)(() => host.Form.startCleaning(new List<clearSystem> { clearSystem.LogFile, clearSystem.Prefetch })));
+            host.Form.BeginInvoke((Action)(() => host.Form.btnStop.PerformClick()));
+            host.Form.EndInvoke(run);
+            Assert.Equal(LocalizedText.Operationstopped, host.Status);
             Assert.All(logs, file => Assert.True(File.Exists(file), file));
         }
     }

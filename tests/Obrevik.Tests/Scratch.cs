@@ -71,24 +71,29 @@ namespace Obrevik.Tests
     }
 
     /// <summary>
-    /// A frmMain on a UI thread of its own, with its message loop running.
+    /// A frmMain on a UI thread of its own, with its message loop running. There is one for the whole
+    /// run, as in the program: it listens on the client's pipe until the process ends.
     /// </summary>
-    class FormHost : IDisposable
+    class FormHost
     {
+        public static readonly FormHost Shared = new FormHost();
         public frmMain Form;
         readonly Thread thread;
 
-        public FormHost(params string[] args)
+        FormHost()
         {
+            // the scratch environment comes first
+            Directory.CreateDirectory(Scratch.Root);
             using (ManualResetEvent shown = new ManualResetEvent(false))
             {
                 thread = new Thread(() =>
                 {
-                    Form = new frmMain(args);
+                    Form = new frmMain(new string[0]);
                     Form.Shown += (s, e) => shown.Set();
                     Application.Run(Form);
                 });
                 thread.SetApartmentState(ApartmentState.STA);
+                thread.IsBackground = true;
                 thread.Start();
                 Assert.True(shown.WaitOne(20000), "the form did not open");
             }
@@ -107,12 +112,6 @@ namespace Obrevik.Tests
         public string Status
         {
             get { return Ui(() => Form.lblStatus.Text); }
-        }
-
-        public void Dispose()
-        {
-            Ui(() => Form.Close());
-            thread.Join(10000);
         }
     }
 }

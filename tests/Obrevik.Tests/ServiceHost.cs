@@ -47,6 +47,18 @@ namespace Obrevik.Tests
             Stop();
         }
 
+        /// <summary>
+        /// For a first start: no settings (and never a licence).
+        /// </summary>
+        public static void ClearSettings()
+        {
+            string settings = Path.Combine(Scratch.Root, "reg", "LocalMachine", "software", "obrevik");
+            if (Directory.Exists(settings))
+            {
+                Directory.Delete(settings, true);
+            }
+        }
+
         public static long Mark()
         {
             return File.Exists(Log) ? new FileInfo(Log).Length : 0;

@@ -13,12 +13,7 @@ namespace Obrevik.Tests
 
         public FreshService()
         {
-            // a first start: no settings, no licence
-            string settings = Path.Combine(Scratch.Root, "reg", "LocalMachine", "software", "obrevik");
-            if (Directory.Exists(settings))
-            {
-                Directory.Delete(settings, true);
-            }
+            ServiceHost.ClearSettings();
             Service = new ServiceHost();
         }
 
