@@ -23,11 +23,7 @@ namespace Obrevik.Tests
             clientName = Process.Start(holder, "600");
             File.WriteAllText(Environment.GetEnvironmentVariable("OBREVIK_WMI_FILE"),
                 "Win32_PnPEntity\tPNPClass=Camera\tDeviceID=USB\\VID_0001\tName=Front camera\tClassGuid={ca3e7ab9}\tStatus=OK\n");
-            using (RegistryKey key = Registry.LocalMachine.CreateSubKey(LinkTests.USBSTOR))
-            {
-                key.SetValue("Start", 3, RegistryValueKind.DWord);
-                key.Flush();
-            }
+            ServiceHost.CreateUsbstor();
             ServiceHost.ClearSettings();
             Client = FormHost.Shared;
             Service = new ServiceHost();
@@ -45,7 +41,6 @@ namespace Obrevik.Tests
     /// </summary>
     public class LinkTests : IClassFixture<ClientAndService>
     {
-        internal const string USBSTOR = "SYSTEM\\CurrentControlSet\\Services\\USBSTOR";
         readonly FormHost client;
         readonly ServiceHost service;
 
@@ -53,14 +48,6 @@ namespace Obrevik.Tests
         {
             client = fixture.Client;
             service = fixture.Service;
-        }
-
-        static object usbstorStart()
-        {
-            using (RegistryKey key = Registry.LocalMachine.OpenSubKey(USBSTOR))
-            {
-                return key.GetValue("Start");
-            }
         }
 
         [Fact]
@@ -74,7 +61,7 @@ namespace Obrevik.Tests
             ServiceHost.WaitLog(mark, "File unlocked");
             Assert.Equal("1", ServiceHost.Setting("HIP_AllowWithWarning"));
             client.Ui(() => client.Form.chkUSBDisk.Checked = true);
-            Scratch.WaitUntil(() => 4.Equals(usbstorStart()) && ServiceHost.Setting("DC_USB_DRIVER_DISABLE") == "1", "the USB lock");
+            Scratch.WaitUntil(() => 4.Equals(ServiceHost.UsbstorStart()) && ServiceHost.Setting("DC_USB_DRIVER_DISABLE") == "1", "the USB lock");
             client.Ui(() => client.Form.chkDisableCam.Checked = true);
             Scratch.WaitUntil(() => File.ReadAllText(Environment.GetEnvironmentVariable("OBREVIK_WMI_FILE")).Contains("Status=Error")
                 && ServiceHost.Setting("DC_CAMERA_DISABLE") == "1", "the camera disable");
@@ -83,7 +70,7 @@ namespace Obrevik.Tests
             ServiceHost.Command("DoUSBDriveUnLock", "Send Pipe: DCUSBDiskChanged");
             ServiceHost.Command("DoUSBCameraEnable", "Send Pipe: DCUSBCameraChanged");
             Scratch.WaitUntil(() => client.Ui(() => !client.Form.chkUSBDisk.Checked && !client.Form.chkDisableCam.Checked), "the client to show the service's state");
-            Assert.Equal(3, usbstorStart());
+            Assert.Equal(3, ServiceHost.UsbstorStart());
         }
 
         [Fact]

@@ -95,6 +95,28 @@ namespace Obrevik.Tests
             return WaitLog(mark, done);
         }
 
+        public const string USBSTOR = "SYSTEM\\CurrentControlSet\\Services\\USBSTOR";
+
+        /// <summary>
+        /// Makes the USB storage driver's key with Start = 3 (enabled).
+        /// </summary>
+        public static void CreateUsbstor()
+        {
+            using (RegistryKey key = Registry.LocalMachine.CreateSubKey(USBSTOR))
+            {
+                key.SetValue("Start", 3, RegistryValueKind.DWord);
+                key.Flush();
+            }
+        }
+
+        public static object UsbstorStart()
+        {
+            using (RegistryKey key = Registry.LocalMachine.OpenSubKey(USBSTOR))
+            {
+                return key.GetValue("Start");
+            }
+        }
+
         public static string Setting(string name)
         {
             using (RegistryKey key = Registry.LocalMachine.OpenSubKey("SOFTWARE\\Obrevik\\SolbeRia"))

@@ -90,27 +90,15 @@ namespace Obrevik.Tests
         [Fact]
         public void UsbDriveLock_SetsUsbstorStart_AndLogsAMissingKey()
         {
-            const string usbstor = "SYSTEM\\CurrentControlSet\\Services\\USBSTOR";
-            using (RegistryKey key = Registry.LocalMachine.CreateSubKey(usbstor))
-            {
-                key.SetValue("Start", 3, RegistryValueKind.DWord);
-                key.Flush();
-            }
-            Func<object> start = () =>
-            {
-                using (RegistryKey key = Registry.LocalMachine.OpenSubKey(usbstor))
-                {
-                    return key.GetValue("Start");
-                }
-            };
+            ServiceHost.CreateUsbstor();
             ServiceHost.Command("DoUSBDriveLock", "Prepare to send Pipe:DCUSBDiskChanged");
-            Assert.Equal(4, start());
+            Assert.Equal(4, ServiceHost.UsbstorStart());
             Assert.Equal("1", ServiceHost.Setting("DC_USB_DRIVER_DISABLE"));
             ServiceHost.Command("DoUSBDriveUnLock", "Prepare to send Pipe:DCUSBDiskChanged");
-            Assert.Equal(3, start());
+            Assert.Equal(3, ServiceHost.UsbstorStart());
             Assert.Equal("0", ServiceHost.Setting("DC_USB_DRIVER_DISABLE"));
 
-            Registry.LocalMachine.DeleteSubKeyTree(usbstor);
+            Registry.LocalMachine.DeleteSubKeyTree(ServiceHost.USBSTOR);
             string log = ServiceHost.Command("DoUSBDriveLock", "Lock USB disk error");
             Assert.Contains("lockUSB: USBSTOR key not found", log);
         }
