@@ -80,9 +80,8 @@ namespace Obrevik
 
                     _path = Environment.ExpandEnvironmentVariables("%TEMP%");
 
-                    // EmptyFolderContents lists the folder outside any try, so a missing folder
-                    // would throw out of myPrivacy. Every call here is guarded by
-                    // Directory.Exists.
+                    // EmptyFolderContents logs and skips a folder that it cannot list. Every call
+                    // here is guarded by Directory.Exists.
                     if (Directory.Exists(_path))
                     {
                         Utility.debugWrite("Clean: " + _path, Utility.logType.info);
@@ -771,11 +770,24 @@ namespace Obrevik
         /// </summary>
         void EmptyFolderContents(string folderName, string extension, string startString)
         {
+            // A folder that cannot be listed is logged and skipped, like a file that cannot be
+            // deleted.
+            string[] subfolders, files;
+            try
+            {
+                subfolders = Directory.GetDirectories(folderName);
+                files = Directory.GetFiles(folderName);
+            }
+            catch (Exception err)
+            {
+                Utility.debugWrite(err.Message, Utility.logType.error);
+                return;
+            }
             // Subfolders go first, each in its own try, so one locked subtree does not stop the
             // others. Directory.Delete with true removes the whole subtree.
             if (extension == "" && startString == "")
             {
-                foreach (string subfolder in Directory.GetDirectories(folderName))
+                foreach (string subfolder in subfolders)
                 {
                     if (privacyStatus == prvStatus.pendingStop)
                     {
@@ -793,7 +805,7 @@ namespace Obrevik
 
                 }
             }
-            foreach (string file in Directory.GetFiles(folderName))
+            foreach (string file in files)
             {
                 // A stop leaves the remaining files in place. Nothing already deleted is restored.
                 if (privacyStatus == prvStatus.pendingStop)
@@ -870,7 +882,7 @@ namespace Obrevik
         /// <summary>
         /// A null root path empties the recycle bins of all drives, and IntPtr.Zero gives any shell
         /// UI no owner window. The catch sees only errors raised by the call itself. Shell failures
-        /// come back as the returned HRESULT instead.
+        /// come back as the returned HRESULT instead, which is logged and reported as false.
         /// </summary>
         static bool emptyTrash()
         {
@@ -879,7 +891,12 @@ namespace Obrevik
             Utility.debugWrite("Customer say yes...", Utility.logType.info);
             try
             {
-                SHEmptyRecycleBin(IntPtr.Zero, null, RecycleFlags.SHERB_NOCONFIRMATION);
+                uint result = SHEmptyRecycleBin(IntPtr.Zero, null, RecycleFlags.SHERB_NOCONFIRMATION);
+                if (result != 0)
+                {
+                    Utility.debugWrite("Empty the Recycle bin failed: 0x" + result.ToString("X8"), Utility.logType.info);
+                    return false;
+                }
                 Utility.debugWrite("Empty the Recycle bin successsfully", Utility.logType.info);
                 return true;
             }

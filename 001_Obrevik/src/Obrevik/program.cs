@@ -72,18 +72,26 @@ namespace Obrevik
                                 // and location. Also check that the process has a valid
                                 // window handle in this session to filter out other user's
                                 // processes.  
-                if (_process.Id != process.Id &&
-                    _process.MainModule.FileName == process.MainModule.FileName &&
-                    _process.MainWindowHandle != IntPtr.Zero)
+                try
                 {
-                    hWnd = _process.MainWindowHandle;
-                    if (IsIconic(hWnd))
+                    if (_process.Id != process.Id &&
+                        _process.MainModule.FileName == process.MainModule.FileName &&
+                        _process.MainWindowHandle != IntPtr.Zero)
                     {
-                        ShowWindow(hWnd, SW_RESTORE);
+                        hWnd = _process.MainWindowHandle;
+                        if (IsIconic(hWnd))
+                        {
+                            ShowWindow(hWnd, SW_RESTORE);
+                        }
+                        SetForegroundWindow(hWnd);
+                        Utility.debugWrite("application already running, show window...", Utility.logType.info);
+                        return true;
                     }
-                    SetForegroundWindow(hWnd);
-                    Utility.debugWrite("application already running, show window...", Utility.logType.info);
-                    return true;
+                }
+                catch (Exception err)
+                {
+                    // another user's or an elevated process: its module cannot be read
+                    Utility.debugWrite(err.Message, Utility.logType.info);
                 }
             }
             return false;
