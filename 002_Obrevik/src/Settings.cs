@@ -38,10 +38,12 @@ namespace Obrevik
         /// </summary>
         public static void SetRegistryValue(string keyPath, string keyName, string  defaultVal)
         {
-            RegistryKey subKey = GetRegistryKey(keyPath, RegistryKeyPermissionCheck.ReadWriteSubTree);
-            if (subKey != null)
+            using (RegistryKey subKey = GetRegistryKey(keyPath, RegistryKeyPermissionCheck.ReadWriteSubTree))
             {
-                subKey.SetValue(keyName, defaultVal);
+                if (subKey != null)
+                {
+                    subKey.SetValue(keyName, defaultVal);
+                }
             }
         }
 
@@ -52,27 +54,31 @@ namespace Obrevik
             try
             {
                 Utility.debugWrite("CreateRegistrykey: Try open Registry subkey", Utility.logType.info);
-                RegistryKey myRegistryKey = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, Environment.Is64BitOperatingSystem ? RegistryView.Registry64 : RegistryView.Registry32); 
-                RegistryKey subKey = myRegistryKey.OpenSubKey(keyPath, true);
-                if (subKey == null)
+                using (RegistryKey myRegistryKey = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, Environment.Is64BitOperatingSystem ? RegistryView.Registry64 : RegistryView.Registry32))
                 {
-                    Utility.debugWrite("CreateRegistrykey: Registry key not exists, creating", Utility.logType.info);
-                    myRegistryKey.CreateSubKey(keyPath);
-                    // The key is reopened writable after CreateSubKey, and the write only happens
-                    // if this reopen succeeds.
-                    subKey = myRegistryKey.OpenSubKey(keyPath, true);
-                }
-                if (key != "" && subKey != null)
-                {
-                    if (keyValue != "")
+                    RegistryKey subKey = myRegistryKey.OpenSubKey(keyPath, true);
+                    if (subKey == null)
                     {
-                        subKey.SetValue(key, keyValue, RegistryValueKind.String);
+                        Utility.debugWrite("CreateRegistrykey: Registry key not exists, creating", Utility.logType.info);
+                        myRegistryKey.CreateSubKey(keyPath).Close();
+                        // The key is reopened writable after CreateSubKey, and the write only happens
+                        // if this reopen succeeds.
+                        subKey = myRegistryKey.OpenSubKey(keyPath, true);
                     }
-                    else
+                    using (subKey)
                     {
-                        // An empty keyValue writes the fixed DWORD "Deny_All" = 1 instead of
-                        // anything named by key.
-                        subKey.SetValue("Deny_All", 1, RegistryValueKind.DWord);
+                        if (key != "" && subKey != null)
+                        {
+                            if (keyValue != "")
+                            {
+                                subKey.SetValue(key, keyValue, RegistryValueKind.String);
+                            }
+                            else
+                            {
+                                // An empty keyValue writes keyValueDWord as the DWORD named by key.
+                                subKey.SetValue(key, keyValueDWord, RegistryValueKind.DWord);
+                            }
+                        }
                     }
                 }
                 // True is returned even if the subkey could not be opened and nothing was written.
@@ -100,20 +106,21 @@ namespace Obrevik
                 if (keyPath.Contains("HKEY_LOCAL_MACHINE\\"))
                 {
                     keyName = keyPath.Substring("HKEY_LOCAL_MACHINE\\".Length, keyPath.Length - "HKEY_LOCAL_MACHINE\\".Length);
-                    RegistryKey myRegistryKey = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, Environment.Is64BitOperatingSystem ? RegistryView.Registry64 : RegistryView.Registry32);
-                    RegistryKey subKey = myRegistryKey.OpenSubKey(keyName, true);
-
-                    if (subKey == null)
+                    using (RegistryKey myRegistryKey = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, Environment.Is64BitOperatingSystem ? RegistryView.Registry64 : RegistryView.Registry32))
+                    using (RegistryKey subKey = myRegistryKey.OpenSubKey(keyName, true))
                     {
-                        Utility.debugWrite("DeleteRegistrykey: Registry key not exists... ", Utility.logType.info);
-                        return false;
-                    }
-                    else
-                    {
-                        Utility.debugWrite("DeleteRegistrykey: Registry key exists, delete ", Utility.logType.info);
-                        // DeleteSubKeyTree removes the key together with all of its subkeys and
-                        // values.
-                        myRegistryKey.DeleteSubKeyTree(keyName);
+                        if (subKey == null)
+                        {
+                            Utility.debugWrite("DeleteRegistrykey: Registry key not exists... ", Utility.logType.info);
+                            return false;
+                        }
+                        else
+                        {
+                            Utility.debugWrite("DeleteRegistrykey: Registry key exists, delete ", Utility.logType.info);
+                            // DeleteSubKeyTree removes the key together with all of its subkeys and
+                            // values.
+                            myRegistryKey.DeleteSubKeyTree(keyName);
+                        }
                     }
                 }
 
@@ -122,18 +129,19 @@ namespace Obrevik
                     keyName = keyPath.Substring("HKEY_CURRENT_USER\\".Length, keyPath.Length - "HKEY_CURRENT_USER\\".Length);
                     // HKCU is opened in the same registry view as HKLM. Inside a service this is
                     // the hive of the account the service runs under.
-                    RegistryKey myRegistryKey = RegistryKey.OpenBaseKey(RegistryHive.CurrentUser, Environment.Is64BitOperatingSystem ? RegistryView.Registry64 : RegistryView.Registry32);
-                    RegistryKey subKey = myRegistryKey.OpenSubKey(keyName, true);
-
-                    if (subKey == null)
+                    using (RegistryKey myRegistryKey = RegistryKey.OpenBaseKey(RegistryHive.CurrentUser, Environment.Is64BitOperatingSystem ? RegistryView.Registry64 : RegistryView.Registry32))
+                    using (RegistryKey subKey = myRegistryKey.OpenSubKey(keyName, true))
                     {
-                        Utility.debugWrite("DeleteRegistrykey: Registry key not exists... ", Utility.logType.info);
-                        return false;
-                    }
-                    else
-                    {
-                        Utility.debugWrite("DeleteRegistrykey: Registry key exists, delete ", Utility.logType.info);
-                        myRegistryKey.DeleteSubKeyTree(keyName);
+                        if (subKey == null)
+                        {
+                            Utility.debugWrite("DeleteRegistrykey: Registry key not exists... ", Utility.logType.info);
+                            return false;
+                        }
+                        else
+                        {
+                            Utility.debugWrite("DeleteRegistrykey: Registry key exists, delete ", Utility.logType.info);
+                            myRegistryKey.DeleteSubKeyTree(keyName);
+                        }
                     }
                 }
 

@@ -160,10 +160,15 @@ namespace Obrevik
             aStartTimer.Enabled = true;
         }
         /// <summary>
-        /// Set Loop timer.
+        /// Set Loop timer, once; a later call only sets its delay again.
         /// </summary>
         static void setLoopTimer()
         {
+            if (aLoopTimer != null)
+            {
+                aLoopTimer.Interval = Convert.ToDouble(iniManagement.HIP_LoopDelay);
+                return;
+            }
             syncObject = new Object();
             aLoopTimer = new System.Timers.Timer(Convert.ToDouble(iniManagement.HIP_LoopDelay));
             aLoopTimer.Elapsed += new ElapsedEventHandler(loopTimerCallback);
@@ -472,7 +477,7 @@ namespace Obrevik
             }
             try
             {
-                fileLock = new FileStream(@"C:\Windows\System32\drivers\etc\hosts", FileMode.Open, FileAccess.Write, FileShare.None);
+                fileLock = new FileStream(@"C:\Windows\System32\drivers\etc\hosts", FileMode.Open, FileAccess.Write, FileShare.Read);
                 Utility.debugWrite("File locked", Utility.logType.info);
                 hostLocked = true;
                 return true;

@@ -28,17 +28,22 @@ namespace Obrevik
 
             try
             {
-                ManagementObjectSearcher myRecordSet = new ManagementObjectSearcher("Select * from Win32_PnPEntity where PNPClass = 'Camera'");
-                if (myRecordSet != null )
+                using (ManagementObjectSearcher myRecordSet = new ManagementObjectSearcher("Select * from Win32_PnPEntity where PNPClass = 'Camera'"))
                 {
-                    foreach (ManagementObject device in myRecordSet.Get())
+                    if (myRecordSet != null )
                     {
-                        String Status = device.GetPropertyValue("Status").ToString();
-                        String DeviceID = (String)device.GetPropertyValue("DeviceID");
-                        String DeviceName = device.GetPropertyValue("Name").ToString();
-                        String classGuid = device.GetPropertyValue("ClassGuid").ToString();
-                        cameraNameList.Add(DeviceName);
-                        Console.WriteLine("deviceID: {0} {1} {2}", DeviceName,  classGuid, Status);
+                        using (ManagementObjectCollection devices = myRecordSet.Get())
+                        {
+                            foreach (ManagementObject device in devices)
+                            {
+                                String Status = device.GetPropertyValue("Status").ToString();
+                                String DeviceID = (String)device.GetPropertyValue("DeviceID");
+                                String DeviceName = device.GetPropertyValue("Name").ToString();
+                                String classGuid = device.GetPropertyValue("ClassGuid").ToString();
+                                cameraNameList.Add(DeviceName);
+                                Console.WriteLine("deviceID: {0} {1} {2}", DeviceName,  classGuid, Status);
+                            }
+                        }
                     }
                 }
              
@@ -59,15 +64,20 @@ namespace Obrevik
         {
             try
             {
-                ManagementObjectSearcher myRecordSet = new ManagementObjectSearcher("Select * from Win32_PnPEntity where PNPClass = 'Camera'");
-                if (myRecordSet != null )
+                using (ManagementObjectSearcher myRecordSet = new ManagementObjectSearcher("Select * from Win32_PnPEntity where PNPClass = 'Camera'"))
                 {
-                    foreach (ManagementObject device in myRecordSet.Get())
+                    if (myRecordSet != null )
                     {
-                        String Status = device.GetPropertyValue("Status").ToString();
-                        if (Status == "OK")
+                        using (ManagementObjectCollection devices = myRecordSet.Get())
                         {
-                            return 1;
+                            foreach (ManagementObject device in devices)
+                            {
+                                String Status = device.GetPropertyValue("Status").ToString();
+                                if (Status == "OK")
+                                {
+                                    return 1;
+                                }
+                            }
                         }
                     }
                 }
@@ -86,31 +96,36 @@ namespace Obrevik
 
             try
             {
-                ManagementObjectSearcher myRecordSet = new ManagementObjectSearcher("Select * from Win32_PnPEntity where PNPClass = 'Camera'");
-                if (myRecordSet != null)
+                using (ManagementObjectSearcher myRecordSet = new ManagementObjectSearcher("Select * from Win32_PnPEntity where PNPClass = 'Camera'"))
                 {
-                    foreach (ManagementObject device in myRecordSet.Get())
+                    if (myRecordSet != null)
                     {
-                        String Status = device.GetPropertyValue("Status").ToString();
-                        String DeviceID = (String)device.GetPropertyValue("DeviceID");
-
-                        // The argument array is built per device but only passed as the method
-                        // arguments for Enable or Disable.
-                        object[] devParams = { "Win32_PnPEntity.DeviceID='" + DeviceID + "'", null, null };
-                        Utility.debugWrite("setCamera: " + DeviceID + " " + Status, Utility.logType.error);
-
-                        if (enable)
+                        using (ManagementObjectCollection devices = myRecordSet.Get())
                         {
-                            //Enable 
-                            if (Status != "OK")
+                            foreach (ManagementObject device in devices)
                             {
-                                device.InvokeMethod("Enable", devParams);
+                                String Status = device.GetPropertyValue("Status").ToString();
+                                String DeviceID = (String)device.GetPropertyValue("DeviceID");
+
+                                // The argument array is built per device but only passed as the method
+                                // arguments for Enable or Disable.
+                                object[] devParams = { "Win32_PnPEntity.DeviceID='" + DeviceID + "'", null, null };
+                                Utility.debugWrite("setCamera: " + DeviceID + " " + Status, Utility.logType.error);
+
+                                if (enable)
+                                {
+                                    //Enable 
+                                    if (Status != "OK")
+                                    {
+                                        device.InvokeMethod("Enable", devParams);
+                                    }
+                                }
+                                else
+                                {
+                                    //Disable
+                                    device.InvokeMethod("Disable", devParams);
+                                }
                             }
-                        }
-                        else
-                        {
-                            //Disable
-                            device.InvokeMethod("Disable", devParams);
                         }
                     }
                 }

@@ -2,6 +2,7 @@
 // the members that the programs call. Objects come from the text file named by the environment
 // variable OBREVIK_WMI_FILE, one object a line: its class, then Property=Value pairs, tab separated.
 // No file: no objects. InvokeMethod "Disable" / "Enable" sets Status to "Error" / "OK" and saves it.
+// The searcher and its collection hold no handles: Dispose has nothing to release.
 using System.Collections.Generic;
 using System.IO;
 using System.Text.RegularExpressions;
@@ -15,7 +16,14 @@ namespace System.Management
         }
     }
 
-    public class ManagementObjectSearcher
+    public class ManagementObjectCollection : List<ManagementObject>, IDisposable
+    {
+        public void Dispose()
+        {
+        }
+    }
+
+    public class ManagementObjectSearcher : IDisposable
     {
         private readonly string query;
 
@@ -27,14 +35,14 @@ namespace System.Management
         /// <summary>
         /// Objects of the query's class, filtered by its "where PROP = 'VALUE'" condition if it has one.
         /// </summary>
-        public List<ManagementObject> Get()
+        public ManagementObjectCollection Get()
         {
             Match m = Regex.Match(query, @"\bfrom\s+(\w+)(?:\s+where\s+(\w+)\s*=\s*'([^']*)')?", RegexOptions.IgnoreCase);
             if (!m.Success)
             {
                 throw new ManagementException("Invalid query");
             }
-            List<ManagementObject> found = new List<ManagementObject>();
+            ManagementObjectCollection found = new ManagementObjectCollection();
             string file = Environment.GetEnvironmentVariable("OBREVIK_WMI_FILE");
             if (string.IsNullOrEmpty(file) || !File.Exists(file))
             {
@@ -56,6 +64,10 @@ namespace System.Management
                 found.Add(obj);
             }
             return found;
+        }
+
+        public void Dispose()
+        {
         }
     }
 

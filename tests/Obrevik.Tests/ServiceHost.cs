@@ -124,5 +124,17 @@ namespace Obrevik.Tests
                 return key == null ? null : (string)key.GetValue(name);
             }
         }
+
+        /// <summary>
+        /// Writes a setting for the service's next DoUpdateRegistry.
+        /// </summary>
+        public static void SetSetting(string name, string value)
+        {
+            using (RegistryKey key = Registry.LocalMachine.OpenSubKey("SOFTWARE\\Obrevik\\SolbeRia", true))
+            {
+                key.SetValue(name, value);
+                key.Flush();
+            }
+        }
     }
 }

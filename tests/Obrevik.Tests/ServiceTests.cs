@@ -88,6 +88,29 @@ namespace Obrevik.Tests
         }
 
         [Fact]
+        public void WatchingStartedAgainAndAgain_KeepsOneLoopTimer()
+        {
+            ServiceHost.Command("DoNoWatching", "Watch (file in pause|already stopped)");
+            ServiceHost.SetSetting("HIP_LoopDelay", "10");
+            ServiceHost.Command("DoUpdateRegistry", "Stop watch");
+            for (int i = 0; i < 20; i++)
+            {
+                ServiceHost.Command("DoWatching", "Start watch file[\\s\\S]*File (locked|already lock)");
+                ServiceHost.Command("DoNoWatching", "Watch file in pause");
+            }
+            // one loop of 10 ms checks the licence every 3600 ticks, 36 s
+            long mark = ServiceHost.Mark();
+            System.Threading.Thread.Sleep(8000);
+            int checks = ServiceHost.Since(mark).Split('\n').Count(line => line.Contains("Check license"));
+
+            ServiceHost.SetSetting("HIP_LoopDelay", "500");
+            ServiceHost.Command("DoUpdateRegistry", "Stop watch");
+            ServiceHost.Command("DoWatching", "Start watch file");
+            ServiceHost.Command("DoNoWatching", "Watch file in pause");
+            Assert.True(checks <= 1, checks + " licence checks in 8 s");
+        }
+
+        [Fact]
         public void UsbDriveLock_SetsUsbstorStart_AndLogsAMissingKey()
         {
             ServiceHost.CreateUsbstor();
