@@ -55,7 +55,8 @@ namespace Obrevik.Tests
         public void AcceptBacksUpEncrypted_RestoreWritesItBack()
         {
             string[] hosts = File.ReadAllLines(service.HostsFile);
-            ServiceHost.Command("DoAccept", "Backuping host completed");
+            // DoAccept ends when its watch has locked the hosts file again
+            ServiceHost.Command("DoAccept", "Backuping host completed[\\s\\S]*(Watch already start|File already lock|File locked)");
             string[] backup = File.ReadAllLines(ServiceHost.Backup);
             Assert.Equal(hosts.Length, backup.Length);
             Assert.DoesNotContain("localhost", File.ReadAllText(ServiceHost.Backup));
